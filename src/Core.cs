@@ -13,6 +13,8 @@ using System.IO;
 using System.Reflection;
 using Object = UnityEngine.Object;
 
+[assembly: MelonInfo(typeof(MahitoMod.Core), "MahitoMod", "3.12.0", "MahitoMod developers")]
+
 namespace MahitoMod
 {
     public class Core : MelonMod
