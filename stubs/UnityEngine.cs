@@ -227,17 +227,17 @@ namespace UnityEngine
         }
 
         internal Vector3(Num.Vector3 v) : this(v.X, v.Y, v.Z) { }
-        internal Num.Vector3 Num => new Num.Vector3(x, y, z);
+        internal Num.Vector3 AsNumerics => new Num.Vector3(x, y, z);
 
-        public Vector3 normalized => Num.Length() > 1e-5f ? new Vector3(System.Numerics.Vector3.Normalize(Num)) : default;
+        public Vector3 normalized => AsNumerics.Length() > 1e-5f ? new Vector3(Num.Vector3.Normalize(AsNumerics)) : default;
 
-        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.Num + b.Num);
-        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.Num - b.Num);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.Num);
-        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.Num * d);
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.AsNumerics + b.AsNumerics);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.AsNumerics - b.AsNumerics);
+        public static Vector3 operator -(Vector3 a) => new Vector3(-a.AsNumerics);
+        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.AsNumerics * d);
 
-        public static float Distance(Vector3 a, Vector3 b) => System.Numerics.Vector3.Distance(a.Num, b.Num);
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => new Vector3(System.Numerics.Vector3.Lerp(a.Num, b.Num, Math.Clamp(t, 0f, 1f)));
+        public static float Distance(Vector3 a, Vector3 b) => Num.Vector3.Distance(a.AsNumerics, b.AsNumerics);
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => new Vector3(Num.Vector3.Lerp(a.AsNumerics, b.AsNumerics, Math.Clamp(t, 0f, 1f)));
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
@@ -258,7 +258,7 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z) => new Quaternion(Num.Quaternion.CreateFromYawPitchRoll(y * Deg, x * Deg, z * Deg));
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(a.q * b.q);
-        public static Vector3 operator *(Quaternion r, Vector3 v) => new Vector3(Num.Vector3.Transform(v.Num, r.q));
+        public static Vector3 operator *(Quaternion r, Vector3 v) => new Vector3(Num.Vector3.Transform(v.AsNumerics, r.q));
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => new Quaternion(Num.Quaternion.Slerp(a.q, b.q, Math.Clamp(t, 0f, 1f)));
 
