@@ -451,8 +451,9 @@ namespace MahitoMod
                 bool isHandle = false;
 
                 if (colName == "Grab" || colName == "Guard") isHandle = true;
-                // A capsule on the root object is treated as the handle collider.
-                if (c.gameObject == katanaInstance && c is CapsuleCollider) isHandle = true;
+                // A capsule on the root object is treated as the handle collider. The wrapper is
+                // typed as Collider, so only TryCast sees the capsule.
+                if (c.gameObject == katanaInstance && c.TryCast<CapsuleCollider>() != null) isHandle = true;
 
                 if (isHandle) c.enabled = false;
             }

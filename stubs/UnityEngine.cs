@@ -7,6 +7,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using UnityEngine.SceneManagement;
 using Num = System.Numerics;
@@ -15,7 +17,7 @@ using Num = System.Numerics;
 
 namespace UnityEngine
 {
-    public class Object
+    public class Object : Il2CppObjectBase
     {
         // Every live object, assets and scene objects alike, oldest first.
         internal static readonly List<Object> live = new List<Object>();
@@ -27,15 +29,18 @@ namespace UnityEngine
             live.Add(this);
         }
 
-        public virtual string name { get => objectName; set => objectName = value; }
+        private Object Native => (Object)Pointer;
+
+        public virtual string name { get => Native.objectName; set => Native.objectName = value; }
 
         public static bool operator ==(Object a, Object b) => ReferenceEquals(Alive(a), Alive(b));
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        private static Object Alive(Object o) => o is null || o.destroyed ? null : o;
+        private static Object Alive(Object o) => o is null || o.Native.destroyed ? null : o.Native;
 
         public static void Destroy(Object obj)
         {
+            obj = obj.Native;
             if (obj is Component component) component.gameObject.components.Remove(component);
             if (obj is GameObject go)
             {
@@ -104,12 +109,21 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public T GetComponentInChildren<T>() => SelfAndBelow<T>().FirstOrDefault();
-        public Il2CppArrayBase<T> GetComponentsInChildren<T>(bool includeInactive) => new Il2CppArrayBase<T>(SelfAndBelow<T>().ToArray());
+        public T GetComponent<T>() => Wrap(components.OfType<T>().FirstOrDefault());
+        public T GetComponentInChildren<T>() => Wrap(SelfAndBelow<T>().FirstOrDefault());
+        public Il2CppArrayBase<T> GetComponentsInChildren<T>(bool includeInactive) => new Il2CppArrayBase<T>(SelfAndBelow<T>().Select(Wrap).ToArray());
 
         private IEnumerable<T> SelfAndBelow<T>() =>
             components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.SelfAndBelow<T>()));
+
+        // A component of a type derived from T is handed out as a new wrapper of type T.
+        private static T Wrap<T>(T found)
+        {
+            if (found == null || found.GetType() == typeof(T)) return found;
+            var wrapper = (Il2CppObjectBase)RuntimeHelpers.GetUninitializedObject(typeof(T));
+            wrapper.pointer = (Il2CppObjectBase)(object)found;
+            return (T)(object)wrapper;
+        }
 
         public void SetActive(bool value) => activeSelf = value;
 
@@ -119,7 +133,9 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        private GameObject owner;
+
+        public GameObject gameObject { get => ((Component)Pointer).owner; internal set => owner = value; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
@@ -133,7 +149,9 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
+        private bool on = true;
+
+        public bool enabled { get => ((Collider)Pointer).on; set => ((Collider)Pointer).on = value; }
     }
 
     public class CapsuleCollider : Collider { }
@@ -284,10 +302,12 @@ namespace UnityEngine
 
     public static class Physics
     {
-        private static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        private static readonly HashSet<(Il2CppObjectBase, Il2CppObjectBase)> ignored = new HashSet<(Il2CppObjectBase, Il2CppObjectBase)>();
 
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore)
+        // Pairs are kept by native object, whichever wrappers name them.
+        public static void IgnoreCollision(Collider ca, Collider cb, bool ignore)
         {
+            Il2CppObjectBase a = ca.Pointer, b = cb.Pointer;
             if (ignore)
             {
                 ignored.Add((a, b));
@@ -300,7 +320,7 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreCollision(Collider a, Collider b) => ignored.Contains((a, b));
+        public static bool GetIgnoreCollision(Collider a, Collider b) => ignored.Contains((a.Pointer, b.Pointer));
     }
 
     public static class Resources
