@@ -590,6 +590,9 @@ namespace MahitoMod
 
             if (bs.weaponInstance != null)
             {
+                // The mesh instance made by CutHandleOffMesh is not destroyed with the object.
+                MeshFilter mf = bs.weaponInstance.GetComponentInChildren<MeshFilter>();
+                if (mf != null) Object.Destroy(mf.mesh);
                 Object.Destroy(bs.weaponInstance);
             }
             bs.weaponInstance = null;
