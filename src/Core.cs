@@ -225,7 +225,7 @@ namespace MahitoMod
             }
         }
 
-        private bool IsChildOfShopStand(UnityEngine.Transform t)
+        private bool IsChildOfShopStand(Transform t)
         {
             Transform? current = t;
             int depth = 0;
@@ -291,7 +291,7 @@ namespace MahitoMod
             katanaInstance.transform.SetParent(null);
             // Scale is reset to 1 so the fixed offsets place the blade the same way whatever the
             // source's scale was.
-            katanaInstance.transform.localScale = new UnityEngine.Vector3(1f, 1f, 1f);
+            katanaInstance.transform.localScale = new Vector3(1f, 1f, 1f);
 
             var tagSocket = katanaInstance.GetComponent<HVRTagSocketable>();
             if (tagSocket != null) Object.Destroy(tagSocket);
@@ -309,9 +309,9 @@ namespace MahitoMod
             rb.isKinematic = true;
             rb.useGravity = false;
             rb.detectCollisions = true;
-            rb.interpolation = UnityEngine.RigidbodyInterpolation.Interpolate;
+            rb.interpolation = RigidbodyInterpolation.Interpolate;
             rb.mass = 1.5f;
-            rb.collisionDetectionMode = UnityEngine.CollisionDetectionMode.ContinuousDynamic;
+            rb.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
             bs.weaponRb = rb;
 
             // Colliders are collected after the handle colliders have been disabled. Only the
