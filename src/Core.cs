@@ -40,7 +40,7 @@ namespace MahitoMod
         /// <summary>
         /// The left hand adds a 180 degree turn about Y to mirror the right-hand grip.
         /// </summary>
-        private static readonly Quaternion GRIP_ROT_LEFT = Quaternion.Euler(90f, 0f, 0.0f) * Quaternion.Euler(0, 180f, 0);
+        private static readonly Quaternion GRIP_ROT_LEFT = GRIP_ROT_RIGHT * Quaternion.Euler(0, 180f, 0);
         private const float BLADE_LERP_SPEED = 50f;
         private const float MAX_BLADE_SPEED = 36f;
         private const float MAX_ANGULAR_SPEED = 3600f;
