@@ -131,12 +131,12 @@ namespace MahitoMod
             // In the main menu playerInputs stays null, so OnUpdate does nothing.
             if (sceneName == "MainMenuScene") return;
 
-            GameObject handRoot = GameObject.Find("Hexa4Rig26.10.23");
-            if (handRoot == null) return;
+            GameObject playerRig = GameObject.Find("Hexa4Rig26.10.23");
+            if (playerRig == null) return;
 
-            playerInputs = handRoot.GetComponentInChildren<HVRHexaBodyInputs>();
-            leftBlade.hand = handRoot.transform.Find("Physics LeftHand")?.GetComponent<HVRHandGrabber>();
-            rightBlade.hand = handRoot.transform.Find("Physics RightHand")?.GetComponent<HVRHandGrabber>();
+            playerInputs = playerRig.GetComponentInChildren<HVRHexaBodyInputs>();
+            leftBlade.hand = playerRig.transform.Find("Physics LeftHand")?.GetComponent<HVRHandGrabber>();
+            rightBlade.hand = playerRig.transform.Find("Physics RightHand")?.GetComponent<HVRHandGrabber>();
 
             LoggerInstance.Msg("MahitoMod: руки найдены. Ищу внутриигровую катану...");
         }
@@ -389,18 +389,18 @@ namespace MahitoMod
                 for (int sm = 0; sm < subMeshCount; sm++)
                 {
                     Il2CppStructArray<int> tris = mesh.GetTriangles(sm);
-                    List<int> newTris = new List<int>();
-                    for (int i = 0; i < tris.Length; i++) newTris.Add(tris[i]);
+                    List<int> sourceTris = new List<int>();
+                    for (int i = 0; i < tris.Length; i++) sourceTris.Add(tris[i]);
 
                     List<int> cleanTris = new List<int>();
                     int i2 = 0;
                     // This steps three indices at a time and assumes each submesh uses a triangle
                     // list, so its index count is a multiple of 3.
-                    while (i2 < newTris.Count)
+                    while (i2 < sourceTris.Count)
                     {
-                        int idx0 = newTris[i2];
-                        int idx1 = newTris[i2 + 1];
-                        int idx2 = newTris[i2 + 2];
+                        int idx0 = sourceTris[i2];
+                        int idx1 = sourceTris[i2 + 1];
+                        int idx2 = sourceTris[i2 + 2];
                         float y0 = bladeVerts[idx0].y;
                         float y1 = bladeVerts[idx1].y;
                         float y2 = bladeVerts[idx2].y;
